@@ -216,9 +216,13 @@ namespace TfsBuildMonitor
                 OpenSerialComPort();
             }
 
-            // Button state is updated before the write, so it changes even if the write fails
-            // silently.
-            SetPowerOnButtonState();
+            // Button state is updated only when the port opened, but before the write, so it
+            // changes even if the write fails silently.
+            if (SerialComPortIsOpen())
+            {
+                SetPowerOnButtonState();
+            }
+
             WriteToSerialComPort(PowerOn);
         }
 
@@ -233,7 +237,7 @@ namespace TfsBuildMonitor
             SetPowerOffButtonState();
             WriteToSerialComPort(PowerOff);
             // Power off also closes the port; the next command reopens it through
-            // ResetSerialComPort or OpenSerialComPort.
+            // OpenSerialComPort.
             CloseSerialComPort();
         }
 
@@ -355,9 +359,8 @@ namespace TfsBuildMonitor
                 }
                 else
                 {
-                    // When the port is closed, it is reopened first, and that reset itself sends
-                    // the power-off command before this string.
-                    ResetSerialComPort();
+                    // When the port is closed, it is reopened first.
+                    OpenSerialComPort();
                     _serialComPort.Write(serialString);
                 }
             }

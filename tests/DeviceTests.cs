@@ -107,6 +107,7 @@ namespace TfsBuildMonitor.Tests
         [InlineData(nameof(UsbSerialDataService.SetBuildSucceededStateInElectronicDevice), "4")]
         [InlineData(nameof(UsbSerialDataService.SetBuildFailedStateInElectronicDevice), "5")]
         [InlineData(nameof(UsbSerialDataService.ResetHarwareDevice), "8")]
+        [InlineData(nameof(UsbSerialDataService.SetLedStrobeMode), "6")]
         public void CommandsSetByHandOpenTheClosedPortAndAreSent(string method, string command)
         {
             _service.SerialComPortChanged(_device.Path);
