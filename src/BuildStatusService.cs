@@ -26,7 +26,7 @@ namespace TfsBuildMonitor
         {
             var teamProject = TfsTeamProjectCollectionFactory.GetTeamProjectCollection(new Uri(TeamFoundationServerName));
             // Only builds that finished within the last seven days from local time are included.
-            var qType = DateTime.Now.AddDays(-7);
+            var minFinishTime = DateTime.Now.AddDays(-7);
 
             try
             {
@@ -45,7 +45,7 @@ namespace TfsBuildMonitor
                 IBuildDetailSpec buildDetailSpec = service.CreateBuildDetailSpec("*");
                 // Null information types means no extra build information nodes are fetched.
                 buildDetailSpec.InformationTypes = null;
-                buildDetailSpec.MinFinishTime = qType;
+                buildDetailSpec.MinFinishTime = minFinishTime;
                 // Keeps only the most recent build of each definition, so older failures are
                 // superseded.
                 buildDetailSpec.MaxBuildsPerDefinition = 1;
@@ -54,7 +54,7 @@ namespace TfsBuildMonitor
                 var result = service.QueryBuilds(buildDetailSpec);
                 var detailList = result.Builds;
 
-                var buildSpecsList = new BuildSpecsModel();
+                var buildSpecsModel = new BuildSpecsModel();
 
                 foreach (var buildDetail in detailList)
                 {
@@ -70,18 +70,18 @@ namespace TfsBuildMonitor
                         BuildStartTime = buildDetail.StartTime
                     };
 
-                    buildSpecsList.BuildSpecsList.Add(buildSpecs);
+                    buildSpecsModel.BuildSpecsList.Add(buildSpecs);
                 }
 
                 // The flags are independent: a list with one Failed and one InProgress build sets
                 // both.
-                buildSpecsList.IsBuildFailed = buildSpecsList.BuildSpecsList.Select(bst => bst.BuildStatus).Any(bst => bst == BuildStatus.Failed); //Red
-                buildSpecsList.IsBuildInProgress = buildSpecsList.BuildSpecsList.Select(bst => bst.BuildStatus).Any(bst => bst == BuildStatus.InProgress); //Orange
+                buildSpecsModel.IsBuildFailed = buildSpecsModel.BuildSpecsList.Select(bst => bst.BuildStatus).Any(bst => bst == BuildStatus.Failed); //Red
+                buildSpecsModel.IsBuildInProgress = buildSpecsModel.BuildSpecsList.Select(bst => bst.BuildStatus).Any(bst => bst == BuildStatus.InProgress); //Orange
                 // All returns true on an empty list, so no builds in the window counts as
                 // succeeded.
-                buildSpecsList.IsBuildSucceeded = buildSpecsList.BuildSpecsList.Select(bst => bst.BuildStatus).All(bst => bst == BuildStatus.Succeeded || bst == BuildStatus.PartiallySucceeded); //Green
+                buildSpecsModel.IsBuildSucceeded = buildSpecsModel.BuildSpecsList.Select(bst => bst.BuildStatus).All(bst => bst == BuildStatus.Succeeded || bst == BuildStatus.PartiallySucceeded); //Green
 
-               BuildSpecsModel = buildSpecsList;
+               BuildSpecsModel = buildSpecsModel;
             }
         }
     }
