@@ -51,8 +51,7 @@ namespace TfsBuildMonitor
                 buildDetailSpec.MaxBuildsPerDefinition = 1;
                 buildDetailSpec.QueryOrder = BuildQueryOrder.FinishTimeDescending;
                 buildDetailSpec.QueryOptions = QueryOptions.All;
-                var result = service.QueryBuilds(buildDetailSpec);
-                var detailList = result.Builds;
+                var detailList = service.QueryBuilds(buildDetailSpec).Builds;
 
                 var buildSpecsModel = new BuildSpecsModel();
 
